@@ -11,9 +11,7 @@ namespace ZalsaVel.BizTalk
             string srv = ".";
             try
             {
-                // Opened writable though only read, so a caller without write access to HKLM gets
-                // the default.
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, true);
+                using RegistryKey rk = Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, false);
                 srv = rk.GetValue("MgmtDBServer").ToString();
                 rk.Close();
             }
@@ -26,7 +24,7 @@ namespace ZalsaVel.BizTalk
             string db = "BizTalkMgmtDb";
             try
             {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, true);
+                using RegistryKey rk = Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, false);
                 db = rk.GetValue("MgmtDBName").ToString();
                 rk.Close();
             }

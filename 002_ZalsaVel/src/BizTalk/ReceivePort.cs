@@ -27,9 +27,7 @@ namespace ZalsaVel.BizTalk
             string sqlServer = ".";
             try
             {
-                // The key is opened with write access, so a process without write rights to it
-                // also falls back to the default.
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, true);
+                using Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, false);
                 sqlServer = rk.GetValue("MgmtDBServer").ToString();
                 rk.Close();
             }
@@ -47,7 +45,7 @@ namespace ZalsaVel.BizTalk
             string mgmtDb = "BizTalkMgmtDb";
             try
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, true);
+                using Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(bizTalkAdminKey, false);
                 mgmtDb = rk.GetValue("MgmtDBName").ToString();
                 rk.Close();
             }
