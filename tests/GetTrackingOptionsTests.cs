@@ -40,6 +40,7 @@ namespace BizTalkTrackingOptions.Tests
                 "  <sendPort name='Out' isTwoWay='false' tracking='None' />" +
                 "  <orchestration fullName='App.Orch' tracking='OutboundMessageBody, ServiceStartEnd' />" +
                 "  <pipeline fullName='App.Pipe' tracking='None' />" +
+                "  <pipeline fullName='App.OutPipe' tracking='OutboundMessageBody' />" +
                 "</application>");
 
             Programs.Run("BTSGetTrackingOptions", folder);
@@ -52,6 +53,7 @@ namespace BizTalkTrackingOptions.Tests
             Assert.Equal(new[] { "add,remove" }, Exported(export, "sendPort", "Out"));
             Assert.Equal(new[] { "addServiceStartEnd,addOutboundMessageBody,remove" }, Exported(export, "orchestration", "App.Orch"));
             Assert.Equal(new[] { "add,remove" }, Exported(export, "pipeline", "App.Pipe"));
+            Assert.Equal(new[] { "addOutboundMessageBody,remove" }, Exported(export, "pipeline", "App.OutPipe"));
         }
 
         [Fact]

@@ -188,10 +188,7 @@ namespace ZalsaVel.BizTalk
                                     wrt.WriteStartElement("pipeline");
                                     wrt.WriteAttributeString("name", pipeline.FullName);
                                     wrt.WriteStartElement("tracking");
-                                    // A pipeline whose only flag is OutboundMessageBody gets the
-                                    // empty "add" as well, since that flag is never written as a
-                                    // keyed "add" below.
-                                    if (pipeline.Tracking == PipelineTrackingTypes.None || pipeline.Tracking == PipelineTrackingTypes.OutboundMessageBody)
+                                    if (pipeline.Tracking == PipelineTrackingTypes.None)
                                     {
                                         wrt.WriteStartElement("add");
                                         wrt.WriteEndElement();
@@ -201,6 +198,7 @@ namespace ZalsaVel.BizTalk
                                     WriteTrackingType(wrt, pipeline.Tracking, PipelineTrackingTypes.MessageSendReceive);
                                     WriteTrackingType(wrt, pipeline.Tracking, PipelineTrackingTypes.PipelineEvents);
                                     WriteTrackingType(wrt, pipeline.Tracking, PipelineTrackingTypes.InboundMessageBody);
+                                    WriteTrackingType(wrt, pipeline.Tracking, PipelineTrackingTypes.OutboundMessageBody);
 
                                     wrt.WriteStartElement("remove");
                                     wrt.WriteEndElement();
