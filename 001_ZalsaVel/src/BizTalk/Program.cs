@@ -147,28 +147,28 @@ namespace ZalsaVel.BizTalk
                                 wrt.WriteEndElement();
 
                                 wrt.WriteStartElement("orchestrations");
-                                foreach (Microsoft.BizTalk.ExplorerOM.BtsOrchestration orch1 in application.Orchestrations)
+                                foreach (Microsoft.BizTalk.ExplorerOM.BtsOrchestration orchestration in application.Orchestrations)
                                 {
                                     // Orchestrations and pipelines are matched on FullName, so the
                                     // -o: and -p: filters need the fully qualified name.
-                                    if (orch.Length == 0 || orch == orch1.FullName)
+                                    if (orch.Length == 0 || orch == orchestration.FullName)
                                     {
                                         wrt.WriteStartElement("orchestration");
-                                        wrt.WriteAttributeString("name", orch1.FullName);
+                                        wrt.WriteAttributeString("name", orchestration.FullName);
                                         wrt.WriteStartElement("tracking");
-                                        if (orch1.Tracking == OrchestrationTrackingTypes.None)
+                                        if (orchestration.Tracking == OrchestrationTrackingTypes.None)
                                         {
                                             wrt.WriteStartElement("add");
                                             wrt.WriteEndElement();
                                         }
 
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.ServiceStartEnd);
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.MessageSendReceive);
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.OrchestrationEvents);
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.TrackPropertiesForIncomingMessages);
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.TrackPropertiesForOutgoingMessages);
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.InboundMessageBody);
-                                        WriteTrackingType(wrt, orch1.Tracking, OrchestrationTrackingTypes.OutboundMessageBody);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.ServiceStartEnd);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.MessageSendReceive);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.OrchestrationEvents);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.TrackPropertiesForIncomingMessages);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.TrackPropertiesForOutgoingMessages);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.InboundMessageBody);
+                                        WriteTrackingType(wrt, orchestration.Tracking, OrchestrationTrackingTypes.OutboundMessageBody);
 
                                         wrt.WriteStartElement("remove");
                                         wrt.WriteEndElement();
