@@ -27,8 +27,7 @@ namespace ZalsaVel.BizTalk
             if (trackingOptionsFilePath.Length != 0 && File.Exists(trackingOptionsFilePath))
             {
                 TrackingOptions trackingOptions = new TrackingOptions(trackingOptionsFilePath);
-                BtsCatalogExplorer catalog = new BtsCatalogExplorer();
-                try
+                using (BtsCatalogExplorer catalog = new BtsCatalogExplorer())
                 {
                     // Windows integrated authentication is used, so the current user needs rights
                     // on the management database.
@@ -52,10 +51,6 @@ namespace ZalsaVel.BizTalk
                     // Nothing is written to the management database until this single call, after
                     // every application has been processed.
                     catalog.SaveChanges();
-                }
-                finally
-                {
-                    if (catalog != null) ((IDisposable)catalog).Dispose();
                 }
             }
             else
