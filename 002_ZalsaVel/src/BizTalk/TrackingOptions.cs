@@ -63,8 +63,7 @@ namespace ZalsaVel.BizTalk
             doc.Load(trackingOptionsFilePath);
             foreach (XmlNode applicationNode in doc.SelectNodes("trackingOptions/application"))
             {
-                Application application = ReadApplication(applicationNode);
-                applications.Add(application);
+                applications.Add(ReadApplication(applicationNode));
             }
         }
 
