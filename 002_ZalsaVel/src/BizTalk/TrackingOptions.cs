@@ -279,28 +279,28 @@ namespace ZalsaVel.BizTalk
         /// key="beforereceivepipeline" matches BeforeReceivePipeline. An element without a key
         /// contributes nothing.
         /// </summary>
-        private void AddTrackingTypes(List<TrackingTypes> list, XmlNode addNode, TrackingTypes trackingType)
+        private void AddTrackingTypes(List<TrackingTypes> list, XmlNode optionNode, TrackingTypes trackingType)
         {
-            if (addNode.Attributes.GetNamedItem("key") != null &&
-                addNode.Attributes.GetNamedItem("key").Value.ToLower() == trackingType.ToString().ToLower())
+            if (optionNode.Attributes.GetNamedItem("key") != null &&
+                optionNode.Attributes.GetNamedItem("key").Value.ToLower() == trackingType.ToString().ToLower())
             {
                 list.Add(trackingType);
             }
         }
 
-        private void AddTrackingTypes(List<OrchestrationTrackingTypes> list, XmlNode addNode, OrchestrationTrackingTypes orchestrationTrackingType)
+        private void AddTrackingTypes(List<OrchestrationTrackingTypes> list, XmlNode optionNode, OrchestrationTrackingTypes orchestrationTrackingType)
         {
-            if (addNode.Attributes.GetNamedItem("key") != null &&
-                addNode.Attributes.GetNamedItem("key").Value.ToLower() == orchestrationTrackingType.ToString().ToLower())
+            if (optionNode.Attributes.GetNamedItem("key") != null &&
+                optionNode.Attributes.GetNamedItem("key").Value.ToLower() == orchestrationTrackingType.ToString().ToLower())
             {
                 list.Add(orchestrationTrackingType);
             }
         }
 
-        private void AddTrackingTypes(List<PipelineTrackingTypes> list, XmlNode addNode, PipelineTrackingTypes pipelineTrackingType)
+        private void AddTrackingTypes(List<PipelineTrackingTypes> list, XmlNode optionNode, PipelineTrackingTypes pipelineTrackingType)
         {
-            if (addNode.Attributes.GetNamedItem("key") != null &&
-                addNode.Attributes.GetNamedItem("key").Value.ToLower() == pipelineTrackingType.ToString().ToLower())
+            if (optionNode.Attributes.GetNamedItem("key") != null &&
+                optionNode.Attributes.GetNamedItem("key").Value.ToLower() == pipelineTrackingType.ToString().ToLower())
             {
                 list.Add(pipelineTrackingType);
             }
